@@ -645,6 +645,9 @@ namespace DBUtility
                                    };
 
             root.AddAppender(_consoleAppender);
+
+            // A repository configured in code must be marked as configured, or it logs nothing.
+            rootLogger.Configured = true;
         }
 
         private void InitializeLogging(string pLogFile)

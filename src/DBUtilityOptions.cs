@@ -20,8 +20,9 @@ namespace DBUtility
         private static readonly ILog Logger = LogManager.GetLogger(typeof(DBUtilityOptions));
 
         /// <summary>
-        /// File options are loaded first and extra arguments second, so a value given on the
-        /// command line overrides the same key from the options file.
+        /// The parsed options are set before this, file options are loaded first and extra
+        /// arguments second, so a value given on the command line overrides the same key from the
+        /// options file.
         /// </summary>
         public void Initialize(IList<string> pExtraOptions)
         {
@@ -141,6 +142,12 @@ namespace DBUtility
 
             foreach (DictionaryEntry pair in optionsFileProperties)
             {
+                // An option already parsed from the command line wins over the file.
+                if (_options.ContainsKey(((string)pair.Key).ToUpper(CultureInfo.InvariantCulture)))
+                {
+                    continue;
+                }
+
                 Logger.Debug("DBUtilityOptions.ProcessOptionsFile(): Incorporating option from file: " + (string)pair.Key + "=" + (string)pair.Value);
                 SetOption((string)pair.Key, (string)pair.Value);
             }

@@ -8,7 +8,7 @@ namespace DBUtility
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
 
-    using DBUtility.DatabaseHandler;
+    using global::DBUtility.DatabaseHandler;
 
     /// <summary>
     /// Encapsulates low level database connectivity as well as DBUtility-specific knowledge about the database.

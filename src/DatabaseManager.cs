@@ -8,10 +8,10 @@ namespace DBUtility
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
 
-    using DBUtility.DatabaseHandler;
-    using DBUtility.Exception;
-    using DBUtility.Resources;
-    using DBUtility.Upgrade;
+    using global::DBUtility.DatabaseHandler;
+    using global::DBUtility.Exception;
+    using global::DBUtility.Resources;
+    using global::DBUtility.Upgrade;
 
     /// <summary>
     /// Manages database versions and upgrades.
@@ -22,7 +22,7 @@ namespace DBUtility
 
         /// <summary>
         /// This is the name of a subfolder of the installer directory; TempDirectory appends it
-        /// with a backslash.
+        /// with a directory separator.
         /// </summary>
         public static readonly string RelativeEftTempDir = "Temp";
 
@@ -154,9 +154,9 @@ namespace DBUtility
             get
             {
                 // If no installer directory is given, the current directory is used, so the temp
-                // path becomes that directory plus "\Temp". A trailing backslash is already
+                // path becomes that directory plus "/Temp". A trailing separator is already
                 // removed from the option, which avoids a double separator.
-                return InstallerDirectory + @"\" + RelativeEftTempDir;
+                return InstallerDirectory + Path.DirectorySeparatorChar + RelativeEftTempDir;
             }
         }
 
@@ -516,9 +516,9 @@ namespace DBUtility
             {
                 string result = _options.GetOption(pOption);
 
-                // Only one trailing backslash is removed; for example "C:\Inst\\" becomes
-                // "C:\Inst\".
-                if (result.EndsWith("\\", StringComparison.OrdinalIgnoreCase))
+                // Only one trailing separator is removed; for example "/inst//" becomes
+                // "/inst/".
+                if (result.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     result = result.Substring(0, result.Length - 1);
                 }

@@ -100,29 +100,29 @@ namespace DBUtility
             Logger.Debug(@"ScriptsDirectory.CheckDirectory(): Checking base directory: " + pBaseDirectory);
 
             // Attempt to resolve the scripts directory
-            string lResult = pDatabaseHandler.ScriptsSubdirectory + @"\";
-            // With a null base the result stays relative, for example "Sub\" when the handler's
+            string lResult = pDatabaseHandler.ScriptsSubdirectory + Path.DirectorySeparatorChar;
+            // With a null base the result stays relative, for example "Sub/" when the handler's
             // subdirectory is "Sub".
             if (null != pBaseDirectory)
             {
-                // Ensure there is no excess whitespace, and the directory ends with a single trailing \
+                // Ensure there is no excess whitespace, and the directory ends with a single trailing separator
                 pBaseDirectory = pBaseDirectory.Trim();
                 // An empty or all-whitespace base gets no separator, so it also yields the
-                // relative "Sub\" form; "C:\Data" becomes "C:\Data\Sub\" and "C:\Data\" is not
+                // relative "Sub/" form; "/data" becomes "/data/Sub/" and "/data/" is not
                 // doubled.
-                if (pBaseDirectory.Length > 0 && !pBaseDirectory.EndsWith(@"\", StringComparison.OrdinalIgnoreCase))
+                if (pBaseDirectory.Length > 0 && !pBaseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
-                    pBaseDirectory += @"\";
+                    pBaseDirectory += Path.DirectorySeparatorChar;
                 }
 
                 // Build the scripts directory
-                lResult = pBaseDirectory + pDatabaseHandler.ScriptsSubdirectory + @"\";
+                lResult = pBaseDirectory + pDatabaseHandler.ScriptsSubdirectory + Path.DirectorySeparatorChar;
             }
 
             Logger.Debug("ScriptsDirectory.CheckDirectory(): Checking scripts directory: " + lResult);
 
-            // The returned path always ends with a backslash, so callers that append "\" plus a
-            // file name produce a doubled separator, which Windows path handling accepts.
+            // The returned path always ends with a separator, so callers that append one plus a
+            // file name produce a doubled separator, which path handling accepts.
             if (Directory.Exists(lResult))
             {
                 Logger.InfoFormat(DBUtilityStrings.UsingScriptsDirectoryMessage, lResult);

@@ -3,7 +3,8 @@ namespace DBUtility.DatabaseProperties
     using System;
     using System.Globalization;
 
-    using DBUtility.Exception;
+    using global::DBUtility.Exception;
+    using global::DBUtility.Resources;
 
     using log4net;
 

@@ -4,7 +4,8 @@ namespace DBUtility.DatabaseProperties
     using System.Globalization;
     using System.Text;
 
-    using DBUtility.Exception;
+    using global::DBUtility.Exception;
+    using global::DBUtility.Resources;
 
     using log4net;
 

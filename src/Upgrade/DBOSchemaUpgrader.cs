@@ -46,7 +46,7 @@ namespace DBUtility.Upgrade
         /// </param>
         public override void Upgrade(IUpgradeEnvironment pUpgradeEnvironment)
         {
-            string upgradeFile = pUpgradeEnvironment.ScriptsDirectory + "\\" + "upgrade_1.0.0.0-2.0.0.0" + ".sql";
+            string upgradeFile = pUpgradeEnvironment.ScriptsDirectory + System.IO.Path.DirectorySeparatorChar + "upgrade_1.0.0.0-2.0.0.0" + ".sql";
             Logger.Info("Executing commands from " + upgradeFile + ".");
 
             using (SQLCommandReader sqlCommandReader = new SQLCommandReader(upgradeFile, true))

@@ -28,7 +28,7 @@ namespace DBUtility.Upgrade
         {
             foreach (string sqlFile in SqlFiles)
             {
-                string lFileName = pUpgradeEnvironment.ScriptsDirectory + "\\" + sqlFile;
+                string lFileName = pUpgradeEnvironment.ScriptsDirectory + System.IO.Path.DirectorySeparatorChar + sqlFile;
                 Logger.Info("Executing commands from " + lFileName + ".");
                 // Comments are stripped from each command before it is sent to the server.
                 using (SQLCommandReader lCommands = new SQLCommandReader(lFileName, true))

@@ -1,0 +1,1 @@
+-- Foreign keys of the 2.0.0.0 schema: there are none.

@@ -1,0 +1,1 @@
+-- 0.0.0.0 to 1.0.0.0: nothing to do on Oracle, which stores Unicode text natively.

@@ -1,0 +1,3 @@
+-- Stored procedures of the 2.0.0.0 schema: SP_PURGE_ACTIONS deletes actions older than a date.
+CREATE PROCEDURE SP_PURGE_ACTIONS @OLDER_THAN DATETIME AS
+DELETE FROM TBL_ACTIONS WHERE TIME_STAMP < @OLDER_THAN;
