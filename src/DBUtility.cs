@@ -679,7 +679,7 @@ namespace DBUtility
                                                  Layout = new PatternLayout(FileLayoutPatern),
                                                  Threshold = rootLogger.LevelMap["ALL"],
                                                  AppendToFile = true,
-                                                 File = pLogFile,
+                                                 File = Path.GetFullPath(pLogFile),
                                                  MaxSizeRollBackups = DefaultMaxBackupIndex,
                                                  MaximumFileSize = DefaultMaxFileSize
                                              };

@@ -57,14 +57,15 @@ namespace DBUtility
             // Create a root appender for the logger
             Hierarchy lHierarchy = (Hierarchy) LogManager.GetRepository();
 
-            // Configure the file appender
+            // Configure the file appender; log4net would take a relative name from the program's
+            // folder, not from the working directory where the callers check that it exists.
             FileAppender lFileAppender = new FileAppender
                                              {
                                                  Name = AppenderName,
                                                  Layout = new PatternLayout(FileLayoutPattern),
                                                  Threshold = lHierarchy.LevelMap["ALL"],
                                                  AppendToFile = true,
-                                                 File = pFileName
+                                                 File = System.IO.Path.GetFullPath(pFileName)
                                              };
             // The appender must be activated before being attached, so the file is opened before
             // anything is written to it.
