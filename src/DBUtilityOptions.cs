@@ -20,9 +20,9 @@ namespace DBUtility
         private static readonly ILog Logger = LogManager.GetLogger(typeof(DBUtilityOptions));
 
         /// <summary>
-        /// The parsed options are set before this, file options are loaded first and extra
-        /// arguments second, so a value given on the command line overrides the same key from the
-        /// options file.
+        /// Options parsed from the command line are set before this, file options are loaded next
+        /// and extra arguments last, so a value given on the command line overrides the same key
+        /// from the options file.
         /// </summary>
         public void Initialize(IList<string> pExtraOptions)
         {
