@@ -132,12 +132,21 @@ namespace DBUtility.DatabaseHandler
         /// </summary>
         protected static object ExecuteScalar(DatabaseConnection pDatabaseConnection, string pId)
         {
-            using (DbCommand command = pDatabaseConnection.CreateCommand())
+            using (DbCommand command = CreateTypedCommand(pDatabaseConnection, pId))
             {
-                command.Connection = pDatabaseConnection.Connection;
-                command.CommandText = pDatabaseConnection.Handler.GetTypedResource(pId);
                 return command.ExecuteScalar();
             }
+        }
+
+        /// <summary>
+        /// Creates a command on the connection for the typed query with the given id.
+        /// </summary>
+        protected static DbCommand CreateTypedCommand(DatabaseConnection pDatabaseConnection, string pId)
+        {
+            DbCommand command = pDatabaseConnection.CreateCommand();
+            command.Connection = pDatabaseConnection.Connection;
+            command.CommandText = pDatabaseConnection.Handler.GetTypedResource(pId);
+            return command;
         }
 
         private static string Unavailable(string pReason)

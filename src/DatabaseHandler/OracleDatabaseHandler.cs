@@ -33,10 +33,8 @@ namespace DBUtility.DatabaseHandler
         public static bool ValidateUserPrivileges(DatabaseConnection pDatabaseConnection, List<List<string>> pPrivilegeList)
         {
             HashSet<string> privileges = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            using (DbCommand command = pDatabaseConnection.CreateCommand())
+            using (DbCommand command = CreateTypedCommand(pDatabaseConnection, "SessionPrivileges"))
             {
-                command.Connection = pDatabaseConnection.Connection;
-                command.CommandText = pDatabaseConnection.Handler.GetTypedResource("SessionPrivileges");
                 using (DbDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
