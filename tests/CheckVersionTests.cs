@@ -28,7 +28,7 @@ namespace DBUtility.Tests
 
             Assert.Equal(4, result.Item1);
             string error = File.ReadAllText(errorFile);
-            Assert.StartsWith("Failed to connect to the database with the connection string: " + connectionString, error);
+            Assert.StartsWith("Failed to connect to the database with the connection string: " + connectionString.Replace("Password=wrong", "Password=********"), error);
             Assert.DoesNotContain("an older error", error);
         }
 

@@ -15,18 +15,18 @@ namespace DBUtility.Tests
         [Fact]
         public void TheConnectionStringIsBuiltFromTheOptionsWithThePasswordMasked()
         {
-            Tuple<int, string> sqlServer = CheckVersion("SQLServer", "-servername=127.0.0.1", "-instancename=INST", "-port=1", "-databasename=db", "-username=sa", "-password=pw0rd", "-applicationname=app", "-connectiontimeout=5");
+            Tuple<int, string> sqlServer = CheckVersion("SQLServer", "-servername=127.0.0.1", "-instancename=INST", "-port=1", "-databasename=db", "-username=sa", "-password=pw;rd", "-applicationname=app", "-connectiontimeout=5");
             Assert.Equal(4, sqlServer.Item1);
-            Assert.Contains(@"connection string: Data Source=127.0.0.1\INST,1;Initial Catalog=db;User ID=sa;Password=********;Application Name=app;Connect Timeout=5", sqlServer.Item2);
-            Assert.DoesNotContain("pw0rd", sqlServer.Item2);
+            Assert.Contains(@"connection string: Data Source=127.0.0.1\INST,1;Initial Catalog=db;User ID=sa;Password=""********"";Application Name=app;Connect Timeout=5", sqlServer.Item2);
+            Assert.DoesNotContain("pw;rd", sqlServer.Item2);
 
             Tuple<int, string> windows = CheckVersion("SQLServer", "-servername=127.0.0.1", "-port=1", "-authenticationtype=windows", "-connectiontimeout=5");
             Assert.Equal(4, windows.Item1);
             Assert.Contains("connection string: Data Source=127.0.0.1,1;Integrated Security=SSPI;Connect Timeout=5", windows.Item2);
 
-            Tuple<int, string> oracle = CheckVersion("Oracle", "-servername=dbhost:1522", "-instancename=ORCL", "-databasename=SCHEMA", "-username=scott", "-password=tiger");
+            Tuple<int, string> oracle = CheckVersion("Oracle", "-servername=dbhost:1522", "-instancename=ORCL", "-databasename=SCHEMA", "-username=scott", "-password=ti;ger");
             Assert.Equal(4, oracle.Item1);
-            Assert.Contains("connection string: Data Source=(DESCRIPTION=(ADDRESS_LIST=(ADDRESS=(PROTOCOL=TCP)(HOST=dbhost)(PORT=1522)))(CONNECT_DATA=(SERVICE_NAME=ORCL)));Persist Security Info=true;User Id=scott;Password=********", oracle.Item2);
+            Assert.Contains("connection string: Data Source=(DESCRIPTION=(ADDRESS_LIST=(ADDRESS=(PROTOCOL=TCP)(HOST=dbhost)(PORT=1522)))(CONNECT_DATA=(SERVICE_NAME=ORCL)));Persist Security Info=true;User Id=scott;Password=\"********\"", oracle.Item2);
         }
 
         [Fact]

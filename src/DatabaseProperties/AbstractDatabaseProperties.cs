@@ -2,6 +2,7 @@ namespace DBUtility.DatabaseProperties
 {
     using System;
     using System.Globalization;
+    using System.Text.RegularExpressions;
 
     using global::DBUtility.Exception;
     using global::DBUtility.Resources;
@@ -105,9 +106,11 @@ namespace DBUtility.DatabaseProperties
                     return null;
                 }
 
+                // A connection string given whole has no password option, so the value of its
+                // Password or Pwd keyword is masked instead.
                 if (Password == null)
                 {
-                    return ConnectionString;
+                    return Regex.Replace(ConnectionString, @"((?:^|;)\s*(?:Password|Pwd)\s*=\s*)(""(?:[^""]|"""")*""|'(?:[^']|'')*'|\{(?:[^}]|\}\})*\}|[^;]*)", "$1********", RegexOptions.IgnoreCase);
                 }
 
                 // Every occurrence of the password text is masked, wherever it appears in the
@@ -138,8 +141,7 @@ namespace DBUtility.DatabaseProperties
             if (pOptions.HasOption(DBUtilityOption.ConnectionString))
             {
                 // A full connection string skips every other option, so server, port, timeout and
-                // credentials stay unset. Password then remains null, so the displayed string is
-                // not masked.
+                // credentials stay unset.
                 ConnectionString = pOptions.GetOption(DBUtilityOption.ConnectionString);
                 Logger.Debug(
                     "AbstractDatabaseProperties.InitializeProperties(): A full connection string has been specified, skipping verification of specific connection arguments.");

@@ -1,6 +1,7 @@
 namespace DBUtility.DatabaseProperties
 {
     using System;
+    using System.Data.Common;
     using System.Globalization;
     using System.Text;
 
@@ -136,11 +137,13 @@ namespace DBUtility.DatabaseProperties
                 "(ADDRESS_LIST=(ADDRESS=(PROTOCOL=TCP)(HOST={0})(PORT={1})))",
                 host,
                 portString);
-            // The instance name is used as the Oracle service name. Values are inserted without
-            // escaping, so characters that are special in a connection string or a descriptor will
-            // change its structure.
+            // The instance name is used as the Oracle service name. It is inserted without
+            // escaping, so characters that are special in a descriptor will change its structure;
+            // the user name and password are quoted where a connection string needs it.
             sb.AppendFormat("(CONNECT_DATA=(SERVICE_NAME={0})));", InstanceName);
-            sb.AppendFormat("Persist Security Info=true;User Id={0};Password={1}", UserName, Password);
+            sb.Append("Persist Security Info=true");
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "User Id", UserName);
+            DbConnectionStringBuilder.AppendKeyValuePair(sb, "Password", Password);
             return sb.ToString();
             // ReSharper restore AssignNullToNotNullAttribute
         }

@@ -1,6 +1,7 @@
 namespace DBUtility.DatabaseProperties
 {
     using System;
+    using System.Data.Common;
     using System.Globalization;
     using System.Text;
 
@@ -128,7 +129,9 @@ namespace DBUtility.DatabaseProperties
 
             if (_authenticationType == AuthenticationType.SQLServer)
             {
-                sb.AppendFormat("User ID={0};Password={1};", UserName, Password);
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "User ID", UserName);
+                DbConnectionStringBuilder.AppendKeyValuePair(sb, "Password", Password);
+                sb.Append(';');
             }
             else
             {
