@@ -127,7 +127,7 @@ namespace DBUtility
             JavaProperties optionsFileProperties = new JavaProperties();
             try
             {
-                using (FileStream fileStream = new FileStream(optionsFile, FileMode.Open))
+                using (FileStream fileStream = new FileStream(optionsFile, FileMode.Open, FileAccess.Read))
                 {
                     optionsFileProperties.Load(fileStream);
                 }

@@ -11,15 +11,23 @@ namespace DBUtility.Tests
         [Fact]
         public void TheCommandLineWinsOverTheOptionsFile()
         {
-            File.WriteAllText(
-                Path.Combine(_directory, "options.properties"),
-                "# connection\naction = CheckVersion\ndatabasetype:Oracle\nservername=fromfile\ninstancename=FILE\nusername=scott\npassword=tiger\n");
+            string optionsFile = Path.Combine(_directory, "options.properties");
+            File.WriteAllText(optionsFile, "# connection\naction = CheckVersion\ndatabasetype:Oracle\nservername=fromfile\ninstancename=FILE\nusername=scott\npassword=tiger\n");
 
-            Tuple<int, string> result = Helpers.Run(_directory, "-optionsfile=options.properties", "-servername=cmdline", "instancename=ORCL");
+            // The file is made immutable, which keeps even root from opening it for writing.
+            Helpers.Shell("chattr", "+i", optionsFile);
+            try
+            {
+                Tuple<int, string> result = Helpers.Run(_directory, "-optionsfile=options.properties", "-servername=cmdline", "instancename=ORCL");
 
-            Assert.Equal(4, result.Item1);
-            Assert.Contains("(HOST=cmdline)(PORT=1521)))(CONNECT_DATA=(SERVICE_NAME=ORCL)));Persist Security Info=true;User Id=scott;Password=********", result.Item2);
-            Assert.DoesNotContain("fromfile", result.Item2);
+                Assert.Equal(4, result.Item1);
+                Assert.Contains("(HOST=cmdline)(PORT=1521)))(CONNECT_DATA=(SERVICE_NAME=ORCL)));Persist Security Info=true;User Id=scott;Password=********", result.Item2);
+                Assert.DoesNotContain("fromfile", result.Item2);
+            }
+            finally
+            {
+                Helpers.Shell("chattr", "-i", optionsFile);
+            }
         }
 
         [Fact]
