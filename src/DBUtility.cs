@@ -161,19 +161,23 @@ namespace DBUtility
             DatabaseManager manager = DatabaseManager.NewInstance(handler, pOptions);
             manager.ConnectToDatabaseServer();
 
-            // Throws for Error, Uninitialized and VersionNewer, so only VersionOlder or
-            // VersionCurrent reach the upgrade. A current database is left untouched but still
-            // recorded.
-            ProcessDatabaseState(manager);
-
-            if (DatabaseState.VersionOlder.Equals(manager.DatabaseState))
+            try
             {
-                manager.UpgradeDatabase();
-            }
+                // Throws for Error, Uninitialized and VersionNewer, so only VersionOlder or
+                // VersionCurrent reach the upgrade. A current database is left untouched but still
+                // recorded.
+                ProcessDatabaseState(manager);
 
-            // Disconnect is skipped if ProcessDatabaseState or the upgrade throws, because there
-            // is no finally block around this sequence.
-            manager.DisconnectFromDatabaseServer();
+                if (DatabaseState.VersionOlder.Equals(manager.DatabaseState))
+                {
+                    manager.UpgradeDatabase();
+                }
+            }
+            finally
+            {
+                // The connection is released even when the state check or the upgrade throws.
+                manager.DisconnectFromDatabaseServer();
+            }
 
             RecordDatabaseState(pOptions, manager.DatabaseState, false);
         }
@@ -306,14 +310,19 @@ namespace DBUtility
             DatabaseManager manager = DatabaseManager.NewInstance(handler, pOptions);
             manager.ConnectToDatabaseServer();
 
-            ProcessDatabaseState(manager);
-
-            if (DatabaseState.VersionOlder.Equals(manager.DatabaseState))
+            try
             {
-                manager.GenerateUpgradeScript(ScriptLog.Log);
-            }
+                ProcessDatabaseState(manager);
 
-            manager.DisconnectFromDatabaseServer();
+                if (DatabaseState.VersionOlder.Equals(manager.DatabaseState))
+                {
+                    manager.GenerateUpgradeScript(ScriptLog.Log);
+                }
+            }
+            finally
+            {
+                manager.DisconnectFromDatabaseServer();
+            }
 
             RecordDatabaseState(pOptions, manager.DatabaseState, false);
         }
@@ -344,9 +353,15 @@ namespace DBUtility
 
             // Unlike the other database actions, the preview does not call ProcessDatabaseState,
             // so it runs and records a result even for Error, Newer or Uninitialized states.
-            bool hasPrerequisitesFailure = manager.PreviewDatabaseUpgrade();
-
-            manager.DisconnectFromDatabaseServer();
+            bool hasPrerequisitesFailure;
+            try
+            {
+                hasPrerequisitesFailure = manager.PreviewDatabaseUpgrade();
+            }
+            finally
+            {
+                manager.DisconnectFromDatabaseServer();
+            }
 
             RecordDatabaseState(pOptions, manager.DatabaseState, hasPrerequisitesFailure);
         }
@@ -568,16 +583,18 @@ namespace DBUtility
                 }
             }
 
-            using (StreamWriter sw = new StreamWriter(_errorFilename))
+            // A file that cannot be created, for example in a missing directory, is logged like a
+            // failed write, so the error itself is still reported.
+            try
             {
-                try
+                using (StreamWriter sw = new StreamWriter(_errorFilename))
                 {
                     sw.WriteLine(pError);
                 }
-                catch (IOException e)
-                {
-                    Logger.Error("Failed to write error \"" + pError + "\" to error file \"" + errorFile.FullName + "\"", e);
-                }
+            }
+            catch (System.Exception e)
+            {
+                Logger.Error("Failed to write error \"" + pError + "\" to error file \"" + errorFile.FullName + "\"", e);
             }
         }
 

@@ -303,7 +303,7 @@ namespace DBUtility
         /// Performs a "Preview Database Upgrade" operation and writes all relevant information to the log,
         /// including a list of SQL statements which would be required to upgrade the database.
         /// </summary>
-        /// <returns><c>true</c> if the db version is good, or <c>false</c> otherwise.</returns>
+        /// <returns><c>true</c> if a prerequisite of the upgrade fails, or <c>false</c> otherwise.</returns>
         /// <exception cref="DBUtilityException">Thrown if the state of the database is currently unknown.</exception>
         public bool PreviewDatabaseUpgrade()
         {
@@ -672,7 +672,7 @@ namespace DBUtility
         /// <summary>
         /// Handles all actions of <see cref="PreviewDatabaseUpgrade"/> necessary to verify the current state of the database and confirm that the user can proceed.
         /// </summary>
-        /// <returns><c>true</c> if the user can proceed, or <c>false</c> otherwise.</returns>
+        /// <returns><c>true</c> if a prerequisite fails, or <c>false</c> otherwise.</returns>
         private bool PreviewHandleVerifyStateForUpgrade()
         {
             // For Error, Uninitialized or Newer databases, the preview returns false without
@@ -684,8 +684,8 @@ namespace DBUtility
                 return false;
             }
 
-            // The results are combined with OR, so the preview passes if either the user check or
-            // the processor's state check succeeds, and both always run.
+            // Both checks give true on a failure and always run; the results are combined with OR,
+            // so the preview fails if either check fails.
             bool result = _databaseHandler.ValidateCurrentUser(_databaseConnection, CurrentVersion);
 
             IUpgradeEnvironment environment = CreateUpgradeEnvironment();

@@ -86,6 +86,10 @@ namespace DBUtility
                 Logger.Debug("ScriptsDirectory.CheckDirectory(): Encountered exception while reading the registry key: " + EftAppDataPath + ":" + EftAppDataKey, lException);
                 throw new DBUtilityException(DBUtilityErrorType.GeneralError, String.Format(CultureInfo.CurrentCulture, DBUtilityStrings.UnableToResolveScriptsDirErrorMessage, DBUtilityOption.ScriptDir.GetCommandLineArgument()));
             }
+            finally
+            {
+                lRegKey.Close();
+            }
         }
 
         /// <summary>

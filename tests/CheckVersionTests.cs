@@ -30,6 +30,10 @@ namespace DBUtility.Tests
             string error = File.ReadAllText(errorFile);
             Assert.StartsWith("Failed to connect to the database with the connection string: " + connectionString.Replace("Password=wrong", "Password=********"), error);
             Assert.DoesNotContain("an older error", error);
+
+            Tuple<int, string> noDirectory = Helpers.Run(_directory, "-action=CheckVersion", "-databasetype=SQLServer", "-connectionstring=" + connectionString, "-errorfile=missing/error.txt");
+            Assert.Equal(4, noDirectory.Item1);
+            Assert.Contains("Failed to connect to the database", noDirectory.Item2);
         }
 
         private void AssertState(string pConnectionString, string pMessage, int pState)
