@@ -14,7 +14,7 @@ namespace DBUtility
         /// The logger name must match ScriptLogName, since the appender is attached to this logger
         /// instance.
         /// </summary>
-        private static readonly ILog ScriptLogger = LogManager.GetLogger("SCRIPT_LOG");
+        private static readonly ILog ScriptLogger = LogManager.GetLogger(ScriptLogName);
         private static readonly ILog Logger = LogManager.GetLogger(typeof (ScriptLog));
         private const string ScriptLogName = "SCRIPT_LOG";
         private const string AppenderName = "dbutility-script-appender";
