@@ -443,8 +443,7 @@ namespace DBUtility
         private static IDatabaseHandler ResolveDatabaseHandler(DBUtilityOptions pOptions)
         {
             DatabaseType databaseType = ResolveDatabaseType(pOptions);
-            IDatabaseHandler handler = DatabaseHandlerFactory.GetDatabaseHandler(databaseType);
-            return handler;
+            return DatabaseHandlerFactory.GetDatabaseHandler(databaseType);
         }
 
         private static void Pause()

@@ -148,7 +148,7 @@ namespace DBUtility
                     continue;
                 }
 
-                Logger.Debug("DBUtilityOptions.ProcessOptionsFile(): Incorporating option from file: " + (string)pair.Key + "=" + (string)pair.Value);
+                Logger.Debug("DBUtilityOptions.ProcessOptionsFile(): Incorporating option from file: " + pair.Key + "=" + pair.Value);
                 SetOption((string)pair.Key, (string)pair.Value);
             }
         }

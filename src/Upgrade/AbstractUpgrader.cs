@@ -76,9 +76,8 @@ namespace DBUtility.Upgrade
         /// </returns>
         public override string ToString()
         {
-            // The leading empty string forces string concatenation, so null versions or a null
-            // description print as empty instead of throwing.
-            return string.Empty + UpgradesFrom + " -> " + UpgradesTo + " - " + Description;
+            // Null versions or a null description print as empty.
+            return UpgradesFrom + " -> " + UpgradesTo + " - " + Description;
         }
     }
 }
